@@ -1,0 +1,10 @@
+namespace Installer.Models.Requests;
+public class CreateChannelRequest
+{
+    public string? Name { get; set; }
+    public string? Description { get; set; }
+    public bool ShowInList { get; set; }
+    public bool InternalOnly { get; set; }
+    public bool AppendNameToVersion { get; set; }
+    public bool Protect { get; set; }
+}

@@ -1,0 +1,5 @@
+namespace Installer.Models.Requests;
+public class CreateLicenseRequest
+{
+    public long CustomerId { get; set; }
+}

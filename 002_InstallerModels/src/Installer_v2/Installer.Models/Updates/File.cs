@@ -1,0 +1,6 @@
+public enum FileState
+{
+    Unchanged = 0,
+    Changed = 1,
+    Deleted = 2
+}

@@ -1,0 +1,6 @@
+namespace Installer.Models;
+
+public enum UpdateType
+{
+    Major, Minor, Patch, Micro, None
+}

@@ -1,0 +1,88 @@
+using Installer.Client.ApiClient;
+using Installer.Client.Core.Internal;
+using Installer.Client.Core.Utilities;
+using Installer.Models;
+using Installer.Models.Responses;
+
+namespace Installer.Client.Core.Api
+{
+    public static class Update
+    {
+        public static async Task<GetUpdateResponse?> CheckUpdate(Guid instId, bool fromUpdater = true)
+        {
+            Installation? inst = IntConfig.GetInstallation(instId);
+            if (inst is null) return null;
+            return await IntUpdate.CheckUpdate(inst, fromUpdater, false);
+        }
+
+        public static async Task<long> GetUpdateSize(Guid source, Guid target)
+        {
+            var res = await ApiVersion.Compare(source, target, WebApi.GetConnection());
+            if (res.Code != ApiClient.ResultType.Success) return -1;
+            return res.Value.Where(x => x.Size > 0).Sum(x => x.Size);
+        }
+
+        public static async Task<CheckResult> CheckPreUpdate(Guid instId, GetUpdateResponse update)
+        {
+            if (!IntConfig.LoadAndUnlock()) return new()
+            {
+                Code = CheckResultCode.Failed,
+            };
+
+            Installation? inst = IntConfig.GetInstallation(instId);
+            if (inst is null) return new()
+            {
+                Code = CheckResultCode.Failed,
+            };
+
+            return await IntUpdate.CheckPreUpdate(inst, update.AvailableVersion);
+        }
+
+        public static async Task<bool> UpdateProduct(Guid instId, Guid newVId, IProgress<ProgressData> progress)
+        {
+            try
+            {
+                IntConfig.Load();
+
+                Connection conn = WebApi.GetConnection();
+                Installation? inst = IntConfig.GetInstallation(instId);
+                if (inst is null)
+                {
+                    IntConfig.Unlock();
+                    return false;
+                }
+
+                var res0 = await IntUpdate.CheckPreUpdate(inst, newVId);
+                if (res0.Code != CheckResultCode.ItsAllFine) return false;
+
+                var chk1 = await ApiProduct.GetProduct(inst.ProductId, conn);
+                var prod = chk1.Value;
+                var chk2 = await ApiChannel.GetChannel(inst.ChannelId, conn);
+                var chan = chk2.Value;
+                var chk3 = await ApiVersion.GetVersion(inst.VersionId, conn);
+                var oldVers = chk3.Value;
+                var chk4 = await ApiVersion.GetVersion(newVId, conn);
+                var vers = chk4.Value;
+                if (prod is null || chan is null || oldVers is null || vers is null) return false;
+
+                inst.VersionId = newVId;
+                inst.Name = prod.Name;
+                inst.Version = vers.ProductVersionNumber;
+
+                IntConfig.Save(false);
+
+                var res = await IntUpdate.ExecuteUpdate(inst, oldVers, vers, progress);
+
+                IntConfig.SetInstallation(inst);
+                IntConfig.Save(unlock: true);
+
+                return res;
+            }
+            catch (Exception e)
+            {
+                Logging.LogException(e);
+                throw;
+            }
+        }
+    }
+}

@@ -1,0 +1,7 @@
+namespace Installer.Client.Core.Utilities
+{
+    internal static class Constants
+    {
+        internal const string ExitBatch = "./exit.bat";
+    }
+}

@@ -1,0 +1,145 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Text;
+using System.Threading.Tasks;
+
+using Sharpunits.Utilities;
+using Installer.Client.ApiClient;
+using Installer.Client.Core.Utilities;
+using Installer.Models;
+using Installer.Models.Requests;
+using Installer.Models.Responses;
+
+namespace Installer.Client.Core.Internal
+{
+    internal static class IntUpdate
+    {
+        internal static async Task<GetUpdateResponse?> CheckUpdate(Installation inst, bool updater, bool scheduled)
+        {
+            Connection conn = WebApi.GetConnection();
+            ApiResult<GetUpdateResponse> res = await ApiUpdate.CheckUpdate(new GetUpdateRequest
+            {
+                ChannelId = inst.ChannelId,
+                LicenseId = null,
+                CurrentVersionId = inst.VersionId,
+                MachineId = Machine.GetMachineId(),
+                FromUpdater = updater,
+                Scheduled = scheduled
+            }, conn);
+            if (res.Code != ResultType.Success) return null;
+            return res.Value;
+        }
+
+        public static async Task<CheckResult> CheckPreUpdate(Installation inst, Guid newVersionId)
+        {
+            Connection conn = WebApi.GetConnection();
+            CheckResult result = new()
+            {
+                Code = CheckResultCode.ItsAllFine,
+                InstallationId = null
+            };
+
+            List<int> running = LocalEnvironment.HasRunningProcesses(inst);
+            if (running.Count > 0)
+            {
+                result.Code = CheckResultCode.RunningProcesses;
+                result.Processes = running;
+                return result;
+            }
+
+            var chkVers = await ApiVersion.GetVersion(newVersionId, conn);
+            if (!chkVers.Value.Installable)
+            {
+                result.Code = CheckResultCode.Failed;
+                return result;
+            }
+
+            foreach (var otherInst in IntConfig._loadedConfig.Installations)
+            {
+                if (otherInst.InstallationId == inst.InstallationId) continue;
+
+                if (otherInst.ProductId == inst.ProductId && otherInst.ChannelId == inst.ChannelId)
+                {
+                    result.InstallationId = otherInst.InstallationId;
+                    if (otherInst.VersionId == newVersionId)
+                    {
+                        result.Code = CheckResultCode.Denied;
+                    }
+                    else
+                    {
+                        result.Code = CheckResultCode.ItsAllFine;
+                    }
+                }
+                else if (otherInst.ProductId == inst.ProductId)
+                {
+                    result.InstallationId = otherInst.InstallationId;
+
+                    var chk1 = await ApiChannel.GetChannel(otherInst.ChannelId, conn);
+                    ChannelResponse currChan = chk1.Value;
+                    var chk2 = await ApiChannel.GetChannel(inst.ChannelId, conn);
+                    ChannelResponse newChan = chk2.Value;
+                    if (currChan.AppendNameToVersion || newChan.AppendNameToVersion)
+                    {
+                        result.Code = CheckResultCode.ItsAllFine;
+                    }
+                    else
+                    {
+                        result.Code = CheckResultCode.Denied;
+                    }
+                }
+            }
+
+            return result;
+        }
+
+        internal static async Task<bool> ExecuteUpdate(Installation inst, ProductVersionResponse oldV,
+            ProductVersionResponse newV, IProgress<ProgressData> progress)
+        {
+            bool succes = false;
+            List<FileResponse> installList = new();
+            FileSystem.InitializeDirectories();
+            Connection conn = WebApi.GetConnection();
+
+            var chk1 = await ApiProduct.GetProduct(inst.ProductId, conn);
+            ProductResponse prod = chk1.Value;
+            var chk2 = await ApiChannel.GetChannel(inst.ChannelId, conn);
+            ChannelResponse chan = chk2.Value;
+            MetaData newMeta = new(prod, newV, chan);
+
+            Logging.StartAction($"update {prod.Name} from {oldV.ProductVersionNumber} to {newV.ProductVersionNumber}");
+            
+            await ApiVersion.LogUpdate(oldV.ProductVersionId, newV.ProductVersionId, inst.ChannelId, Machine.GetMachineId(), conn);
+
+            progress.Report(new ProgressData(0, 0, Localization.GetString("preparing_download")));
+            var resFil = await ApiVersion.GetAllFiles(newV.ProductVersionId, conn);
+            if (resFil.Code != ResultType.Success) return false;
+            var res = await ApiVersion.Compare(oldV.ProductVersionId, newV.ProductVersionId, conn);
+            if (res.Code == ResultType.Success)
+            {
+                installList.AddRange(res.Value.Where(x => x.State == FileState.Installed));
+            }
+
+            succes = Download.MoveInstallation(inst, newMeta, progress);
+
+            Windows.UpdateLocals(inst, newMeta);
+            RegUtil.UpdateRegistration(Windows.BuildWinReg(inst, newMeta, 0));
+
+            if (succes)
+            {
+                installList.AddRange(resFil.Value);
+                installList = (await Download.ProcessExisting(inst, newMeta, installList, progress)).Item2;
+            }
+
+            if (succes)
+                succes = await Download.DownloadFiles(inst, progress, installList);
+
+            if (succes)
+                succes = await Download.InstallFiles(inst, newMeta, installList, progress);
+
+            Logging.EndAction();
+
+            return succes;
+        }
+    }
+}
