@@ -11,7 +11,7 @@ namespace Installer.Client.ApiClient
         public static async Task<bool> Exists(Guid accessCodeId, Connection conn)
         {
             var result = await GetAccessCode(accessCodeId, conn);
-            return result.Code == ResultType.Ok;
+            return result.Code == ResultType.Success;
         }
 
         public static async Task<ApiResult<AccessCodeResponse>> GetAccessCode(Guid accessCodeId, Connection conn)

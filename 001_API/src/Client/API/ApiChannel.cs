@@ -13,7 +13,7 @@ namespace Installer.Client.ApiClient
         public static async Task<bool> Exists(Guid channelId, Connection conn)
         {
             var result = await GetChannel(channelId, conn);
-            return result.Code == ResultType.Ok;
+            return result.Code == ResultType.Success;
         }
        
         public static async Task<ApiResult<ChannelResponse>> GetChannel(Guid channelId, Connection conn)

@@ -13,7 +13,7 @@ namespace Installer.Client.ApiClient
         public static async Task<bool> Exists(Guid productId, Connection conn)
         {
             var result = await GetProduct(productId, conn);
-            return result.Code == ResultType.Ok;
+            return result.Code == ResultType.Success;
         }
 
         public static async Task<ApiResult<ProductResponse>> CreateProduct(CreateProductRequest product, Connection conn)

@@ -19,7 +19,7 @@ namespace Installer.Client.ApiClient
             };
         }
 
-        public static ApiResult<T> Create<T>(T? obj, ResultType type = ResultType.Ok)
+        public static ApiResult<T> Create<T>(T? obj, ResultType type = ResultType.Success)
         {
             return new ApiResult<T>()
             {
@@ -32,7 +32,7 @@ namespace Installer.Client.ApiClient
 
     public enum ResultType
     {
-        Ok          = 0,
+        Success     = 0,
         Error       = 1,
         Empty       = 200,
         Unauthenticated = 401,

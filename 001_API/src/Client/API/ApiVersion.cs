@@ -14,7 +14,7 @@ namespace Installer.Client.ApiClient
         public static async Task<bool> Exists(Guid versionId, Connection conn)
         {
             var response = await GetVersion(versionId, conn);
-            return response.Code == ResultType.Ok;
+            return response.Code == ResultType.Success;
         }
         
         #region core

@@ -1,8 +1,6 @@
 using Installer.Client.ApiClient;
 using Installer.Client.Core.Utilities;
 using Installer.Models;
-using Installer.Models.Client;
-using Installer.Models.Enums;
 using Installer.Models.Requests;
 using Installer.Models.Responses;
 using Sharpunits.IO;
@@ -62,15 +60,15 @@ internal static class IntClient
         var conn = WebApi.GetConnection();
         
         var prodRes = await ApiProduct.GetProduct(InstallerProductId, conn);
-        if (prodRes.Code != ResultType.SUCCESS) return false;
+        if (prodRes.Code != ResultType.Success) return false;
         var prod = prodRes.Value;
 
         var versRes = await ApiProduct.GetCurrent(InstallerProductId, prod.DefaultChannelId!.Value, conn);
-        if (versRes.Code != ResultType.SUCCESS) return false;
+        if (versRes.Code != ResultType.Success) return false;
         var vers = versRes.Value;
 
         var chanRes = await ApiChannel.GetChannel(prod.DefaultChannelId.Value, conn);
-        if (chanRes.Code != ResultType.SUCCESS) return false;
+        if (chanRes.Code != ResultType.Success) return false;
         var chan = chanRes.Value;
 
         var local = new List<LocalShortcut>();
@@ -103,7 +101,7 @@ internal static class IntClient
         if (inst is null) return false;
 
         var prodRes = await ApiProduct.GetProduct(InstallerProductId, conn);
-        if (prodRes.Code != ResultType.SUCCESS) return false;
+        if (prodRes.Code != ResultType.Success) return false;
         var prod = prodRes.Value;
 
         var updateRes = await ApiUpdate.CheckUpdate(new GetUpdateRequest
@@ -114,7 +112,7 @@ internal static class IntClient
             MachineId = Machine.GetMachineId(),
             Scheduled = scheduled
         }, conn);
-        if (updateRes.Code != ResultType.SUCCESS) return false;
+        if (updateRes.Code != ResultType.Success) return false;
 
         return updateRes.Value.NewVersion;
     }
@@ -126,14 +124,14 @@ internal static class IntClient
         if (inst is null) return false;
 
         var prodRes = await ApiProduct.GetProduct(InstallerProductId, conn);
-        if (prodRes.Code != ResultType.SUCCESS) return false;
+        if (prodRes.Code != ResultType.Success) return false;
 
         var versRes = await ApiProduct.GetCurrent(InstallerProductId, inst.ChannelId, conn);
-        if (versRes.Code != ResultType.SUCCESS) return false;
+        if (versRes.Code != ResultType.Success) return false;
         var vers = versRes.Value;
 
         versRes = await ApiVersion.GetVersion(inst.VersionId, conn);
-        if (versRes.Code != ResultType.SUCCESS) return false;
+        if (versRes.Code != ResultType.Success) return false;
         var prevVers = versRes.Value;
 
         inst.VersionId = vers.ProductVersionId;

@@ -57,7 +57,7 @@ internal static class IntConfig
         return true;
     }
 
-    internal static bool Save(bool release = true)
+    internal static bool Save(bool unlock = true)
     {
         Directory.Create(File.GetDirectory(_configFile));
         
@@ -76,7 +76,7 @@ internal static class IntConfig
         {
             File.Delete(_backupFile);
 
-            if (release)
+            if (unlock)
                 Unlock();
 
             return true;
@@ -85,7 +85,7 @@ internal static class IntConfig
         File.Delete(_configFile);
         File.Move(_backupFile, _configFile);
 
-        if (release)
+        if (unlock)
             Unlock();
 
         return false;

@@ -3,6 +3,7 @@ using System.Text;
 using Installer.Client.Core.Internal;
 using Installer.Models;
 using Installer.Models.Responses;
+using Installer.Utilities;
 using Sharpunits.IO;
 using Sharpunits.Utilities;
 using Directory = Sharpunits.IO.Directory;
@@ -138,7 +139,7 @@ internal static partial class Windows
         return shortcut;
     }
 
-    internal static WindowsRegistration BuildWinReg(Installation inst, MetaData meta, long size)
+    internal static WindowsRegistration BuildWinReg(Installation inst, MetaData meta, long size = 0)
     {
         SemanticVersioning.TryParse(meta.Version.ProductVersionNumber, out var vers);
 
@@ -156,6 +157,12 @@ internal static partial class Windows
             UninstallString = $"{IntClient.InstallerPath()} uninstall {inst.InstallationId}",
             Publisher = "Oblero Systems"
         };
+    }
+
+    [ComImport]
+    [Guid("00021401-0000-0000-C000-000000000046")]
+    internal class ShellLink
+    {
     }
 
     [ComImport]

@@ -4,7 +4,7 @@ using Installer.Models;
 using Installer.Models.Responses;
 using Sharpunits.IO;
 using Sharpunits.Utilities;
-using CheckResult = Installer.Models.CheckResult;
+using CheckResult = Installer.Client.Core.CheckResult;
 
 namespace Installer.Client.Core.Internal;
 

@@ -1,7 +1,7 @@
 using Installer.Client.Core.Utilities;
 using Installer.Models;
 using Sharpunits.IO;
-using CheckResult = Installer.Models.CheckResult;
+using CheckResult = Installer.Client.Core.CheckResult;
 
 namespace Installer.Client.Core.Internal;
 

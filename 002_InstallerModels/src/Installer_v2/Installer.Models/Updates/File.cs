@@ -2,5 +2,6 @@ public enum FileState
 {
     Unchanged = 0,
     Changed = 1,
-    Deleted = 2
+    Remove = 2,
+    Installed = 3
 }

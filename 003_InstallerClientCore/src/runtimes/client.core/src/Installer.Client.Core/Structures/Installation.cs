@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Installer.Models;
-using Installer.Models.Base;
 
 namespace Installer.Client.Core
 {
