@@ -16,7 +16,7 @@ internal static class IntInstall
         {
             Code = CheckResultCode.ItsAllFine,
             InstallationId = null,
-            RequiredProducts = prod.RequiredProducts
+            RequiredProducts = prod.RequiredProducts.ToList()
         };
 
         // Check installation conditions
