@@ -193,7 +193,7 @@ namespace Installer.Client.Core.Utilities
                 key.SetValue("VersionMajor", reg.Version.Major, RegistryValueKind.DWord);
                 key.SetValue("VersionMinor", reg.Version.Minor, RegistryValueKind.DWord);
                 key.SetValue("Version", reg.FullVersion, RegistryValueKind.String);
-                key.SetValue("InstallDate", reg.InstallDate, RegistryValueKind.String);
+                key.SetValue("InstallDate", reg.InstallDate.ToString(), RegistryValueKind.String);
                 key.SetValue("InstallLocation", reg.InstallLocation, RegistryValueKind.String);
                 key.SetValue("EstimatedSize", reg.EstimatedSize, RegistryValueKind.DWord);
                 key.SetValue("UninstallString", reg.UninstallString, RegistryValueKind.String);
