@@ -7,7 +7,7 @@ public static class SemanticVersioning
 {
     public static bool TryParse(string? input, out VersionNumber version)
     {
-        var match = Regex.Match(input ?? "", @"^v?(\d+)\.(\d+)(?:\.(\d+))?(?:[-+].*)?$");
+        var match = Regex.Match(input ?? "", @"^v?(\d{1,9})\.(\d{1,9})(?:\.(\d{1,9}))?(?:[-+].*)?$");
         version = null!;
         if (!match.Success) return false;
 
