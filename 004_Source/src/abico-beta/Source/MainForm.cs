@@ -37,7 +37,7 @@ public partial class MainForm : Form
 
     private async Task InitializeCore()
     {
-        Installer.Client.Core.Core.Initialize("https://updater.example/api", "");
+        Installer.Client.Core.Core.Initialize(Environment.GetEnvironmentVariable("OBLERO_API_URL") ?? "https://updater.example/api", "");
         this._product = await Api.GetProduct(_abicoGuid);
         this._productionChannel = await Api.GetChannel(new Guid(_productionGuid.ToString()));
         this._betaChannel = await Api.GetChannel(new Guid(_betaGuid.ToString()));
