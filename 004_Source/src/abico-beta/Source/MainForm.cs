@@ -87,6 +87,7 @@ public partial class MainForm : Form
             {
                 this.progressBar.Value = this.progressBar.Maximum;
                 MessageBox.Show($"Wisselen naar de {channel.Name} versie is voltooid.", "Voltooid", MessageBoxButtons.OK, MessageBoxIcon.Information);
+                Enabled = true; // Mono's Windows Forms ignores Close() on a disabled form
                 Close();
             });
         }
