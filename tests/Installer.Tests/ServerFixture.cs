@@ -36,7 +36,7 @@ public class ServerFixture : IDisposable
         _server.BeginErrorReadLine();
         Conn = new Connection { Url = url + "/api" };
 
-        for (var i = 0; i < 100 && ApiChannel.GetAllChannels(Conn).Result.Code != ResultType.Success; i++)
+        for (var i = 0; i < 150 && ApiChannel.GetAllChannels(Conn).Result.Code != ResultType.Success; i++)
             Thread.Sleep(200);
     }
 
