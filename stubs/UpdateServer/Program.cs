@@ -187,13 +187,8 @@ api.MapDelete("version/file/delete/all/{id:guid}", (Guid id) =>
     store.Archives.Remove(id);
     return Results.Ok();
 });
-api.MapDelete("version/file/delete/{id:guid}", async (Guid id, HttpRequest req) =>
-{
-    var values = req.HasFormContentType ? (IEnumerable<KeyValuePair<string, Microsoft.Extensions.Primitives.StringValues>>)await req.ReadFormAsync() : req.Query;
-    var param = values.ToDictionary(x => x.Key, x => x.Value.ToString());
-    var file = store.FindFile(id, param.GetValueOrDefault("directory"), param.GetValueOrDefault("file"));
-    return file is not null && store.Files[id].Remove(file) ? Results.Ok() : Results.NotFound();
-});
+api.MapDelete("version/file/delete/{id:guid}", (Guid id, string? directory, string? file) =>
+    store.FindFile(id, directory, file) is { } found && store.Files[id].Remove(found) ? Results.Ok() : Results.NotFound());
 api.MapGet("version/file/download/archive/{id:guid}", (Guid id) =>
     store.Archives.TryGetValue(id, out var zip) ? Results.File(zip, "application/zip") : Results.NotFound());
 api.MapGet("version/file/download/{id:guid}", (Guid id, string? dir, string? name) =>
