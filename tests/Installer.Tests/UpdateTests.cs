@@ -18,7 +18,7 @@ public class UpdateTests
     [Fact]
     public async Task UpdateProduct_AfterANewerRelease()
     {
-        var (product, v1) = await Host.Publish(_server.Conn, null, "1.0.0", Host.Production, true, null, "app.exe=app 1", "data/same.txt=same");
+        var (product, v1) = await Host.Publish(_server.Conn, null, "1.0.0", Host.Production, true, null, "app.exe=app 1", "data/same.txt=same", "data/old.txt=old");
         var inst = await Host.Install(product, v1, Host.Production);
         Assert.False((await Update.CheckUpdate(inst.InstallationId))!.NewVersion);
         var (_, v2) = await Host.Publish(_server.Conn, product, "1.1.0", Host.Production, false, null, "app.exe=app 1.1", "data/same.txt=same", "data/new.txt=new");
@@ -30,6 +30,7 @@ public class UpdateTests
 
         Assert.True(await Update.UpdateProduct(inst.InstallationId, v2.ProductVersionId, Host.Progress));
         Assert.Equal(("app 1.1", "same", "new"), (Host.Read(inst, "app.exe"), Host.Read(inst, "data/same.txt"), Host.Read(inst, "data/new.txt")));
+        Assert.False(File.Exists(Path.Combine(inst.Location, "data", "old.txt")));
         Assert.Equal((v2.ProductVersionId, "1.1.0"), (Config.GetInstallation(inst.InstallationId)!.VersionId, Config.GetInstallation(inst.InstallationId)!.Version));
     }
 

@@ -117,7 +117,7 @@ namespace Installer.Client.Core.Internal
             var res = await ApiVersion.Compare(oldV.ProductVersionId, newV.ProductVersionId, conn);
             if (res.Code == ResultType.Success)
             {
-                installList.AddRange(res.Value.Where(x => x.State == FileState.Installed));
+                installList.AddRange(res.Value.Where(x => x.State == FileState.Remove));
             }
 
             succes = Download.MoveInstallation(inst, newMeta, progress);

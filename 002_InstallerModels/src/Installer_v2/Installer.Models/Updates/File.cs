@@ -2,6 +2,5 @@ public enum FileState
 {
     Unchanged = 0,
     Changed = 1,
-    Remove = 2,
-    Installed = 3
+    Remove = 2
 }
