@@ -202,8 +202,9 @@ record StoredFile(string Directory, string Name, byte[] Content)
     public string Hash { get; } = Convert.ToHexString(SHA256.HashData(Content));
     public string Key => Directory == "" ? Name : Directory + "/" + Name;
 
+    // A removed file has nothing to download: its size is 0
     public FileResponse ToResponse(FileState state = FileState.Unchanged) =>
-        new() { Directory = Directory, Name = Name, Hash = Hash, Size = Content.Length, State = state };
+        new() { Directory = Directory, Name = Name, Hash = Hash, Size = state == FileState.Remove ? 0 : Content.Length, State = state };
 }
 
 class Store

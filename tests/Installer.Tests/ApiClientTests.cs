@@ -103,7 +103,7 @@ public class ApiClientTests(ServerFixture server)
         await Upload(v2, "data", "new.txt", "new");
 
         var diff = (await ApiVersion.Compare(v1, v2, _conn)).Value!;
-        Assert.Equal(["new.txt Changed 3", "old.txt Remove 3"], diff.Select(x => $"{x.Name} {x.State} {x.Size}").OrderBy(x => x));
+        Assert.Equal(["new.txt Changed 3", "old.txt Remove 0"], diff.Select(x => $"{x.Name} {x.State} {x.Size}").OrderBy(x => x));
 
         var zip = Path.GetTempFileName();
         var reports = new List<ProgressData>();
