@@ -21,6 +21,8 @@ public class ClientTests
     public async Task InstallUpdateAndUninstallTheInstaller()
     {
         Assert.False(CoreClient.GetInstallStatus());
+        Assert.False(await CoreClient.Update(Host.Progress));
+        Assert.False(Config.IsLocked());
         Assert.True(await CoreClient.Install(Host.Progress));
         Assert.True(CoreClient.GetInstallStatus());
         Assert.True(File.Exists(CoreClient.GetPath()));

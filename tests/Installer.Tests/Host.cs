@@ -57,11 +57,11 @@ internal static class Host
     }
 
     /// <summary>Installs the version through Install.Execute and answers the new installation</summary>
-    internal static async Task<Installation> Install(ProductResponse product, ProductVersionResponse version, Guid channel)
+    internal static async Task<Installation> Install(ProductResponse product, ProductVersionResponse version, Guid channel, bool makeDefault = true)
     {
         var chan = await Client.Core.Api.Api.GetChannel(channel);
         var options = new InstallationOptions { Extensions = version.FileExtensions.Select(x => new LocalFileExtension { Original = x }).ToList() };
-        if (!await Client.Core.Api.Install.Execute(product, version, chan!, options, true, Progress)) throw new Exception("install failed");
+        if (!await Client.Core.Api.Install.Execute(product, version, chan!, options, makeDefault, Progress)) throw new Exception("install failed");
         return Client.Core.Api.Config.GetInstallations().Single(x => x.VersionId == version.ProductVersionId);
     }
 

@@ -37,6 +37,30 @@ public class InstallTests
     }
 
     [Fact]
+    public async Task Execute_WithoutMakeDefaultIsNoDefault()
+    {
+        var (product, version) = await Host.Publish(_server.Conn, null, "1.0.0", Host.Production, true, null, "app.exe=app");
+
+        var inst = await Host.Install(product, version, Host.Production, makeDefault: false);
+
+        Assert.False(inst.IsDefault);
+        Assert.Null(Config.GetDefault(product.ProductId));
+    }
+
+    [Fact]
+    public async Task Execute_FailsWithoutHangingWhenADirectoryCannotBeCreated()
+    {
+        var (product, version) = await Host.Publish(_server.Conn, null, "1.0.0", Host.Production, false, null,
+            "app.exe=app", "lib.dll=lib", new string('d', 300) + "/too-long.txt=x");
+
+        var install = Host.Install(product, version, Host.Production);
+
+        Assert.Same(install, await Task.WhenAny(install, Task.Delay(20000)));
+        await Assert.ThrowsAsync<Exception>(() => install);
+        Assert.False(Config.IsLocked());
+    }
+
+    [Fact]
     public async Task PreCheck_AnswersForEachCondition()
     {
         var (product, v1) = await Host.Publish(_server.Conn, null, "1.0.0", Host.Production, true, null, "app.exe=1");
@@ -50,6 +74,8 @@ public class InstallTests
         var inst = await Host.Install(product, v1, Host.Production);
         var same = Install.PreCheck(product, v1.ProductVersionId, Host.Production);
         Assert.Equal((CheckResultCode.CombinationInstalled, inst.InstallationId), (same.Code, same.InstallationId));
+        await Assert.ThrowsAsync<Exception>(() => Host.Install(product, v1, Host.Production));
+        Assert.False(Config.IsLocked());
         Assert.Equal(CheckResultCode.ExecuteAsUpdate, Install.PreCheck(product, v2.ProductVersionId, Host.Production).Code);
         Assert.Equal(CheckResultCode.Denied, Install.PreCheck(product, v2.ProductVersionId, Host.Beta).Code);
         Assert.Equal(CheckResultCode.ItsAllFine, Install.PreCheck(dependent, Guid.NewGuid(), Host.Production).Code);

@@ -35,6 +35,28 @@ public class UpdateTests
     }
 
     [Fact]
+    public async Task PreUpdateFailuresAndDenials()
+    {
+        var product = (await Installer.Client.ApiClient.ApiProduct.CreateProduct(new() { Name = "SideBySide" + Guid.NewGuid(), AllowSidebySide = true }, _server.Conn)).Value!;
+        var (_, v1) = await Host.Publish(_server.Conn, product, "1.0.0", Host.Production, true, null, "app.exe=1");
+        var (_, v2) = await Host.Publish(_server.Conn, product, "2.0.0", Host.Beta, true, null, "app.exe=2");
+        var (_, v3) = await Host.Publish(_server.Conn, product, "3.0.0", Host.Beta, true, null, "app.exe=3");
+        var inst = await Host.Install(product, v1, Host.Production);
+        var sameChannel = await Host.Install(product, v2, Host.Beta);
+        Assert.True(Config.ChangeChannel(sameChannel.InstallationId, Host.Production));
+        await Host.Install(product, v3, Host.Beta);
+
+        // Another installation on the same channel has the version already; a later one on another channel does not undo that
+        var denied = await Update.CheckPreUpdate(inst.InstallationId, new() { AvailableVersion = v2.ProductVersionId });
+        Assert.Equal((CheckResultCode.Denied, sameChannel.InstallationId), (denied.Code, denied.InstallationId));
+
+        // An unknown version fails the check, and the update leaves the configuration unlocked
+        Assert.Equal(CheckResultCode.Failed, (await Update.CheckPreUpdate(inst.InstallationId, new() { AvailableVersion = Guid.NewGuid() })).Code);
+        Assert.False(await Update.UpdateProduct(inst.InstallationId, Guid.NewGuid(), Host.Progress));
+        Assert.False(Config.IsLocked());
+    }
+
+    [Fact]
     public async Task Repair_RestoresDeletedAndChangedFiles()
     {
         var (product, version) = await Host.Publish(_server.Conn, null, "1.0.0", Host.Production, true, null, "app.exe=app", "data/settings.txt=settings");
@@ -45,5 +67,9 @@ public class UpdateTests
         Assert.True(await Repair.Execute(inst, Host.Progress));
 
         Assert.Equal(("app", "settings"), (Host.Read(inst, "app.exe"), Host.Read(inst, "data/settings.txt")));
+
+        inst.VersionId = Guid.NewGuid();
+        Assert.False(await Repair.Execute(inst, Host.Progress));
+        Assert.False(Config.IsLocked());
     }
 }

@@ -106,6 +106,7 @@ namespace Installer.Client.Core.Api
             catch (Exception e)
             {
                 Logging.LogException(e);
+                IntConfig.Unlock();
                 throw;
             }
         }
@@ -132,12 +133,14 @@ namespace Installer.Client.Core.Api
                 if (!IntConfig.Load()) return false;
 
                 var res = await IntClient.Update(progress);
+                if (!res) IntConfig.Unlock();
 
                 return res && IntConfig.Save(unlock: true);
             }
             catch (Exception e)
             {
                 Logging.LogException(e);
+                IntConfig.Unlock();
                 throw;
             }
         }

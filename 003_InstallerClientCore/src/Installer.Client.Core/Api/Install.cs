@@ -43,12 +43,14 @@ namespace Installer.Client.Core.Api
                         IntConfig.Save(true);
                         return res;
                     default:
+                        IntConfig.Unlock();
                         return false;
                 }
             }
             catch (Exception e)
             {
                 Logging.LogException(e);
+                IntConfig.Unlock();
                 throw;
             }
         }

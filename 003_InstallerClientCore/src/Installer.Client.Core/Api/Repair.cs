@@ -21,7 +21,11 @@ namespace Installer.Client.Core.Api
                 var chan = chk2.Value;
                 var chk3 = await ApiVersion.GetVersion(inst.VersionId, conn);
                 var vers = chk3.Value;
-                if (prod is null || chan is null || vers is null) return false;
+                if (prod is null || chan is null || vers is null)
+                {
+                    IntConfig.Unlock();
+                    return false;
+                }
 
                 var res = await IntRepair.ExecuteRepair(inst, new MetaData(prod, vers, chan), progress);
 
@@ -32,6 +36,7 @@ namespace Installer.Client.Core.Api
             catch (Exception e)
             {
                 Logging.LogException(e);
+                IntConfig.Unlock();
                 throw;
             }
         }

@@ -42,7 +42,7 @@ namespace Installer.Client.Core.Api
         {
             try
             {
-                IntConfig.Load();
+                if (!IntConfig.Load()) return false;
 
                 Connection conn = WebApi.GetConnection();
                 Installation? inst = IntConfig.GetInstallation(instId);
@@ -53,7 +53,11 @@ namespace Installer.Client.Core.Api
                 }
 
                 var res0 = await IntUpdate.CheckPreUpdate(inst, newVId);
-                if (res0.Code != CheckResultCode.ItsAllFine) return false;
+                if (res0.Code != CheckResultCode.ItsAllFine)
+                {
+                    IntConfig.Unlock();
+                    return false;
+                }
 
                 var chk1 = await ApiProduct.GetProduct(inst.ProductId, conn);
                 var prod = chk1.Value;
@@ -63,7 +67,11 @@ namespace Installer.Client.Core.Api
                 var oldVers = chk3.Value;
                 var chk4 = await ApiVersion.GetVersion(newVId, conn);
                 var vers = chk4.Value;
-                if (prod is null || chan is null || oldVers is null || vers is null) return false;
+                if (prod is null || chan is null || oldVers is null || vers is null)
+                {
+                    IntConfig.Unlock();
+                    return false;
+                }
 
                 inst.VersionId = newVId;
                 inst.Name = prod.Name;
@@ -81,6 +89,7 @@ namespace Installer.Client.Core.Api
             catch (Exception e)
             {
                 Logging.LogException(e);
+                IntConfig.Unlock();
                 throw;
             }
         }

@@ -51,8 +51,8 @@ internal static class Download
                     var filePath = Path.GetFullPath(Path.Combine(root, x.Directory, x.Name));
                     EnsureInsideRoot(root, filePath);
                     await _semaphore.WaitAsync(CancellationToken.None);
-                    Directory.Create(File.GetDirectory(filePath));
-                    _semaphore.Release();
+                    try { Directory.Create(File.GetDirectory(filePath)); }
+                    finally { _semaphore.Release(); }
 
                     // Skip already existing files with correct hash
                     if (File.Exists(filePath))

@@ -59,7 +59,7 @@ internal static class IntInstall
             Name = meta.Product.Name,
             Version = meta.Version.ProductVersionNumber,
             InstallationId = id,
-            IsDefault = true,
+            IsDefault = makeDefault,
             Location = FileSystem.BuildInstallDir(meta),
             Options = opts
         };

@@ -49,7 +49,7 @@ namespace Installer.Client.Core.Internal
             }
 
             var chkVers = await ApiVersion.GetVersion(newVersionId, conn);
-            if (!chkVers.Value.Installable)
+            if (chkVers.Value is null || !chkVers.Value.Installable)
             {
                 result.Code = CheckResultCode.Failed;
                 return result;
@@ -58,6 +58,7 @@ namespace Installer.Client.Core.Internal
             foreach (var otherInst in IntConfig._loadedConfig.Installations)
             {
                 if (otherInst.InstallationId == inst.InstallationId) continue;
+                if (result.Code == CheckResultCode.Denied) break;
 
                 if (otherInst.ProductId == inst.ProductId && otherInst.ChannelId == inst.ChannelId)
                 {
@@ -79,6 +80,11 @@ namespace Installer.Client.Core.Internal
                     ChannelResponse currChan = chk1.Value;
                     var chk2 = await ApiChannel.GetChannel(inst.ChannelId, conn);
                     ChannelResponse newChan = chk2.Value;
+                    if (currChan is null || newChan is null)
+                    {
+                        result.Code = CheckResultCode.Failed;
+                        return result;
+                    }
                     if (currChan.AppendNameToVersion || newChan.AppendNameToVersion)
                     {
                         result.Code = CheckResultCode.ItsAllFine;
@@ -105,6 +111,7 @@ namespace Installer.Client.Core.Internal
             ProductResponse prod = chk1.Value;
             var chk2 = await ApiChannel.GetChannel(inst.ChannelId, conn);
             ChannelResponse chan = chk2.Value;
+            if (prod is null || chan is null) return false;
             MetaData newMeta = new(prod, newV, chan);
 
             Logging.StartAction($"update {prod.Name} from {oldV.ProductVersionNumber} to {newV.ProductVersionNumber}");

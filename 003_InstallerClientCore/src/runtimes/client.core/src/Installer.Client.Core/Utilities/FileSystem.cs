@@ -45,7 +45,7 @@ namespace Installer.Client.Core.Utilities
             string sidBuiltInUsersGroup = new SecurityIdentifier(WellKnownSidType.BuiltinUsersSid, null).Translate(typeof(NTAccount)).ToString();
             AddAccessRule(ObleroData, new FileSystemAccessRule(
                 identity: new NTAccount(sidBuiltInUsersGroup),
-                fileSystemRights: FileSystemRights.FullControl,
+                fileSystemRights: FileSystemRights.ReadAndExecute,
                 inheritanceFlags: InheritanceFlags.ContainerInherit | InheritanceFlags.ObjectInherit,
                 propagationFlags: PropagationFlags.None,
                 type: AccessControlType.Allow

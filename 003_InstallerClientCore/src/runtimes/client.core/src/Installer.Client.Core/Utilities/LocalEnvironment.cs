@@ -20,7 +20,7 @@ namespace Installer.Client.Core.Utilities
             {
                 var procs = Process
 				    .GetProcessesByName(Path.GetName(exe, false))
-				    .Where(x => x.MainModule.FileName == exe);
+				    .Where(x => { try { return x.MainModule.FileName == exe; } catch { return false; } });
 
                 foreach (var proc in procs)
                 {
