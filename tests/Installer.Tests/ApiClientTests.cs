@@ -3,6 +3,7 @@ using Installer.Client.ApiClient;
 using Installer.Models;
 using Installer.Models.Requests;
 using Installer.Models.Responses;
+using RestSharp;
 using Xunit;
 
 namespace Installer.Tests;
@@ -114,8 +115,13 @@ public class ApiClientTests(ServerFixture server)
             Assert.Equal(["app.exe", "data/new.txt"], archive.Entries.Select(x => x.FullName).OrderBy(x => x));
 
         var single = Path.GetTempFileName();
+        File.WriteAllText(single, "a longer earlier file");
         await ApiVersion.DownloadFileAsync(v2, diff.First(x => x.Name == "new.txt"), single, _conn);
         Assert.Equal("new", File.ReadAllText(single));
+        var missing = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
+        Installer.Client.ApiClient.Utilities.DownloadFile(missing, new RestRequest($"version/file/download/{v2}").AddParameter("name", "none.txt"), _conn);
+        await ApiVersion.DownloadFileAsync(v2, new FileResponse { Name = "none.txt", Directory = "" }, missing, _conn);
+        Assert.False(File.Exists(missing));
 
         Assert.Equal(ResultType.Success, (await ApiVersion.DeleteFile(v2, "data", "new.txt", _conn)).Code);
         Assert.Single((await ApiVersion.GetAllFiles(v2, _conn)).Value!);

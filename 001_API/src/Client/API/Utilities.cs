@@ -28,23 +28,24 @@ namespace Installer.Client.ApiClient
 
         public static RestResponse Execute(RestRequest request, Connection conn)
         {
-            var client = GetClient(conn);
+            using var client = GetClient(conn);
             var task = client.ExecuteAsync(request);
             return task.GetAwaiter().GetResult();
         }
         
         public static async Task<RestResponse> ExecuteAsync(RestRequest request, Connection conn)
         {
-            var client = GetClient(conn);
+            using var client = GetClient(conn);
             var task = await client.ExecuteAsync(request);
             return task;
         }
 
         public static void DownloadFile(string path, RestRequest request, Connection conn)
         {
-            var client = GetClient(conn);
-            var task = client.DownloadStreamAsync(request).GetAwaiter().GetResult();
-            using var writer = System.IO.File.OpenWrite(path);
+            using var client = GetClient(conn);
+            using var task = client.DownloadStreamAsync(request).GetAwaiter().GetResult();
+            if (task == null) return;
+            using var writer = System.IO.File.Create(path);
             task.CopyTo(writer);
             writer.Flush();
             writer.Close();
@@ -52,11 +53,11 @@ namespace Installer.Client.ApiClient
         
         public static async Task DownloadFileAsync(string path, RestRequest request, Connection conn)
         {
-            var client = GetClient(conn);
-            using var writer = System.IO.File.OpenWrite(path);
+            using var client = GetClient(conn);
             using var task = await client.DownloadStreamAsync(request);
             if (task != null)
             {
+                using var writer = System.IO.File.Create(path);
                 task.CopyTo(writer);
                 writer.Flush();
                 writer.Close();
@@ -65,15 +66,15 @@ namespace Installer.Client.ApiClient
 
         public static async Task<bool> DownloadWithProgressAsync(string uri, string path, Connection conn, IProgress<ProgressData> progress)
         {
-            var httpClient = new HttpClient()
+            using var httpClient = new HttpClient()
             {
                 BaseAddress = new Uri(conn.Url)
             };
             
             httpClient.DefaultRequestHeaders.Add(ApiKeyName, conn.ApiKey);
             
-            using var writer = System.IO.File.OpenWrite(path);
-            var httpResponse = await httpClient.GetAsync("api/" + uri, HttpCompletionOption.ResponseHeadersRead);
+            using var writer = System.IO.File.Create(path);
+            using var httpResponse = await httpClient.GetAsync("api/" + uri, HttpCompletionOption.ResponseHeadersRead);
             var length = httpResponse.Content.Headers.ContentLength;
             if (httpResponse.IsSuccessStatusCode)
             {
