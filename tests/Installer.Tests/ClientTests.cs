@@ -47,7 +47,7 @@ public class ClientTests
     {
         // The directory that stands in for an installed .NET desktop runtime: no setup program is run
         var runtime = "C:\\Program Files (x86)\\dotnet\\shared\\Microsoft.WindowsDesktop.App";
-        Directory.CreateDirectory(runtime);
+        Directory.CreateDirectory(Path.Combine(runtime, "6.0.0"));
         try
         {
             Assert.True(await CoreClient.EnsureStatus([], Host.Progress));
@@ -56,7 +56,7 @@ public class ClientTests
         }
         finally
         {
-            Directory.Delete(runtime);
+            Directory.Delete(runtime, true);
         }
     }
 }

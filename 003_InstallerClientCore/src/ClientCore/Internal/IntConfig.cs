@@ -47,11 +47,19 @@ internal static class IntConfig
 
         if (File.Exists(_configFile))
         {
-            var conf = Json.Deserialize<Configuration>(File.ReadAllText(_configFile));
-            if (conf is null) throw new Exception("Configuration file is corrupted!");
+            try
+            {
+                var conf = Json.Deserialize<Configuration>(File.ReadAllText(_configFile));
+                if (conf is null) throw new Exception("Configuration file is corrupted!");
 
-            _loadedConfig = conf;
-            return true;
+                _loadedConfig = conf;
+                return true;
+            }
+            catch
+            {
+                Unlock();
+                throw;
+            }
         }
 
         return true;

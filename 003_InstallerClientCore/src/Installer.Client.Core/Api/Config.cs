@@ -32,7 +32,11 @@ namespace Installer.Client.Core.Api
         {
             if (!IntConfig.Load()) return false;
             Installation? oldInst = IntConfig.GetInstallation(instId);
-            if (oldInst is null) return false;
+            if (oldInst is null)
+            {
+                IntConfig.Unlock();
+                return false;
+            }
             oldInst.ChannelId = channel;
             var res1 = IntConfig.SetInstallation(oldInst);
             return res1 && IntConfig.Save(true);

@@ -92,13 +92,21 @@ internal static class IntInstall
         FileSystem.InitializeDirectories();
 
         if (!Directory.Exists(inst.Location)) Directory.Create(inst.Location);
-        if (!Directory.Exists(inst.Location)) return false;
+        if (!Directory.Exists(inst.Location))
+        {
+            Logging.EndAction();
+            return false;
+        }
 
         // Fetch all files
         progress.Report(new ProgressData(0, 0, Localization.GetString("preparing_download")));
         var fileResult = await ApiVersion.GetAllFiles(meta.Version.ProductVersionId,
             WebApi.GetConnection());
-        if (fileResult.Code is not ResultType.Success) return false;
+        if (fileResult.Code is not ResultType.Success)
+        {
+            Logging.EndAction();
+            return false;
+        }
 
         // Log download success
         await ApiVersion.LogInstallation(inst.VersionId, inst.ChannelId,
@@ -146,10 +154,10 @@ internal static class IntInstall
             var ext = File.GetExtension(file);
 
             if (ext == ".exe")
-                await System.Diagnostics.Process.Start(file)!.WaitForExitAsync();
+                using (var proc = System.Diagnostics.Process.Start(file)!) await proc.WaitForExitAsync();
             else if (ext == ".msi")
-                await System.Diagnostics.Process.Start("msiexec", "/i \"" + file + "\" /q /norestart")!
-                    .WaitForExitAsync();
+                using (var proc = System.Diagnostics.Process.Start("msiexec", "/i \"" + file + "\" /q /norestart")!)
+                    await proc.WaitForExitAsync();
         }
     }
 }

@@ -14,17 +14,29 @@ internal static class IntRepair
         Logging.StartAction("repair " + meta.Product.Name + " " + meta.Version.ProductVersionNumber);
         FileSystem.InitializeDirectories();
 
-        if (!meta.Version.Installable) return false;
+        if (!meta.Version.Installable)
+        {
+            Logging.EndAction();
+            return false;
+        }
 
         // Create installation directory
         progress.Report(new ProgressData(0, 0, Localization.GetString("create_directory")));
         if (!Directory.Exists(inst.Location)) Directory.Create(inst.Location);
-        if (!Directory.Exists(inst.Location)) return false;
+        if (!Directory.Exists(inst.Location))
+        {
+            Logging.EndAction();
+            return false;
+        }
 
         // Fetch all files
         progress.Report(new ProgressData(0, 0, Localization.GetString("preparing_download")));
         var fileResult = await ApiVersion.GetAllFiles(meta.Version.ProductVersionId, WebApi.GetConnection());
-        if (fileResult.Code is not ResultType.Success) return false;
+        if (fileResult.Code is not ResultType.Success)
+        {
+            Logging.EndAction();
+            return false;
+        }
 
         // Move installation to new location
         var success = Download.MoveInstallation(inst, meta, progress);

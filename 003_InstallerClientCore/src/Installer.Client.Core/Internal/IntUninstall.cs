@@ -62,7 +62,7 @@ internal static class IntUninstall
         Windows.RemoveShortcuts(inst);
 
         // Remove installation from settings.json
-        var def = IntConfig.GetInstallations().Where(x => x.ProductId == inst.ProductId).ToList();
+        var def = IntConfig.GetInstallations().Where(x => x.ProductId == inst.ProductId && x.InstallationId != inst.InstallationId).ToList();
         if (def.Count >= 1) IntConfig.SetDefault(def[0]);
 
         return IntConfig.RemoveInstallation(inst.InstallationId);

@@ -120,7 +120,11 @@ namespace Installer.Client.Core.Internal
 
             progress.Report(new ProgressData(0, 0, Localization.GetString("preparing_download")));
             var resFil = await ApiVersion.GetAllFiles(newV.ProductVersionId, conn);
-            if (resFil.Code != ResultType.Success) return false;
+            if (resFil.Code != ResultType.Success)
+            {
+                Logging.EndAction();
+                return false;
+            }
             var res = await ApiVersion.Compare(oldV.ProductVersionId, newV.ProductVersionId, conn);
             if (res.Code == ResultType.Success)
             {

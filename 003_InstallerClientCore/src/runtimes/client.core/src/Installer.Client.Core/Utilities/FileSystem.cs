@@ -32,7 +32,7 @@ namespace Installer.Client.Core.Utilities
             // Base
             if (!Directory.Exists(ObleroRoot()))
             {
-                Directory.Create(ObleroData);
+                Directory.Create(ObleroRoot());
             }
 
             // Data
@@ -195,6 +195,7 @@ namespace Installer.Client.Core.Utilities
             catch (Exception e)
             {
                 Logging.LogException(e);
+                return false;
             }
 
             return true;

@@ -16,7 +16,7 @@ namespace Installer.Client.Core.Utilities
         public static bool NetCoreInstalled(string version)
         {
             try {
-                Process checkDotNet = Process.Start(new ProcessStartInfo{FileName = "dotnet.exe",Arguments = "--list-runtimes",RedirectStandardOutput = true});
+                using Process? checkDotNet = Process.Start(new ProcessStartInfo{FileName = "dotnet.exe",Arguments = "--list-runtimes",RedirectStandardOutput = true});
 
                 List<string> dotnetVersionLines = new List<string>();
                 while(checkDotNet != null && !checkDotNet.StandardOutput.EndOfStream){
@@ -27,7 +27,8 @@ namespace Installer.Client.Core.Utilities
 
                 return dotnetVersionLines.Any(x=>x.ToLower().Contains(version.ToLower()));
             } catch {
-                return Directory.Exists("C:\\Program Files (x86)\\dotnet\\shared\\Microsoft.WindowsDesktop.App");
+                string desktopApp = "C:\\Program Files (x86)\\dotnet\\shared\\Microsoft.WindowsDesktop.App";
+                return Directory.Exists(desktopApp) && System.IO.Directory.GetDirectories(desktopApp, version.Split(' ').Last() + ".*").Any();
             }
         }
 
@@ -40,7 +41,7 @@ namespace Installer.Client.Core.Utilities
             File.WriteAllBytes("dotnet-setup.exe",bytes);
             string setup = "dotnet-setup.exe";
 
-            Process dotnetInstaller = Process.Start(setup, "/install /quiet /norestart");
+            using Process dotnetInstaller = Process.Start(setup, "/install /quiet /norestart");
             dotnetInstaller.WaitForExit();
             File.Delete(setup);
         }

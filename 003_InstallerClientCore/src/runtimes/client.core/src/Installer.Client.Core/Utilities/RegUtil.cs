@@ -13,7 +13,7 @@ namespace Installer.Client.Core.Utilities
         private static RegistryKey GetObleroRoot(bool write)
         {
             // Local machine, software and Oblero Systems or bail
-            RegistryKey? d = Registry.LocalMachine.OpenSubKey("Software\\WOW6432Node", writable: true);
+            using RegistryKey? d = Registry.LocalMachine.OpenSubKey("Software\\WOW6432Node", writable: true);
             return d!.OpenSubKey("Oblero Systems", write) ?? d!.CreateSubKey("Oblero Systems", write);
         }
 
@@ -159,10 +159,12 @@ namespace Installer.Client.Core.Utilities
                     reg.DeleteSubKeyTree(progId);
                 }
 
-                // Delete association extension and data if complete (no more files with the ext)
+                // Delete this installation's association with the extension if complete (no more files with the ext)
                 if (complete)
                 {
-                    reg.DeleteSubKeyTree($".{ext.Original.Extension}", throwOnMissingSubKey: false);
+                    RegistryKey? type = reg.OpenSubKey($".{ext.Original.Extension}", writable: true);
+                    type?.DeleteSubKeyTree($@"OpenWithProgids\{progId}", throwOnMissingSubKey: false);
+                    if (type?.GetValue("") as string == progId) type!.DeleteValue("");
                 }
             }
             catch { }

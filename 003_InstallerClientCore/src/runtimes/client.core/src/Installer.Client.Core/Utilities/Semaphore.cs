@@ -93,10 +93,13 @@ namespace Installer.Client.Core.Utilities
             {
                 // Get process id and find the process
                 int pid = int.Parse(File.ReadAllText(semaphore));
-                Process? proc = Process.GetProcesses().FirstOrDefault(x => x.Id == pid);
+                Process[] procs = Process.GetProcesses();
+                Process? proc = procs.FirstOrDefault(x => x.Id == pid);
 
                 // File is orphaned if no process has this id, or it has exited
-                return proc is null || proc.HasExited;
+                bool orphaned = proc is null || proc.HasExited;
+                foreach (Process p in procs) p.Dispose();
+                return orphaned;
             }
             catch
             {
