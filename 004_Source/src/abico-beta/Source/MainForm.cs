@@ -29,10 +29,11 @@ public partial class MainForm : Form
 
     private void MainForm_Load(object sender, EventArgs e)
     {
+        this.buttonBeta.Enabled = this.buttonProduction.Enabled = false;
         Task.Run(() =>
         {
             return this.InitializeCore();
-        });
+        }).ContinueWith(this.ShowFailure, TaskContinuationOptions.OnlyOnFaulted);
     }
 
     private async Task InitializeCore()
@@ -58,12 +59,28 @@ public partial class MainForm : Form
             return;
         }
 
+        if (this._product == null || this._productionChannel == null || this._betaChannel == null)
+        {
+            throw new Exception("De gegevens van Abico konden niet worden opgehaald.");
+        }
+
         this.Invoke(() =>
         {
             if (this._installation.ChannelId == this._betaGuid)
             {
                 this.HelpLabel.Text = "Op dit moment is de testversie van Abico actief.\nWil je doorgaan met deze versie?\nKies \"Nee\" als je met de uitgeleverde versie verder wilt.";
             }
+            this.buttonBeta.Enabled = this.buttonProduction.Enabled = true;
+        });
+    }
+
+    private void ShowFailure(Task task)
+    {
+        Invoke(() =>
+        {
+            MessageBox.Show(task.Exception!.GetBaseException().Message, "Fout", MessageBoxButtons.OK, MessageBoxIcon.Error);
+            Enabled = true; // Mono's Windows Forms ignores Close() on a disabled form
+            Close();
         });
     }
 
@@ -78,10 +95,13 @@ public partial class MainForm : Form
                 this.progressBar.Value = data.Value;
             });
         });
-        if (Installer.Client.Core.Api.Config.ChangeChannel(_installation.InstallationId, channel.ChannelId))
+        if (productState != null && Installer.Client.Core.Api.Config.ChangeChannel(_installation.InstallationId, channel.ChannelId))
         {
             Invoke(() => Enabled = false);
-            await Installer.Client.Core.Api.Update.UpdateProduct(_installation.InstallationId, productState.ProductVersionId, dataReporter);
+            if (!await Installer.Client.Core.Api.Update.UpdateProduct(_installation.InstallationId, productState.ProductVersionId, dataReporter))
+            {
+                throw new Exception($"Wisselen naar de {channel.Name} versie is mislukt.");
+            }
 
             Invoke(() =>
             {
@@ -90,6 +110,10 @@ public partial class MainForm : Form
                 Enabled = true; // Mono's Windows Forms ignores Close() on a disabled form
                 Close();
             });
+        }
+        else
+        {
+            throw new Exception($"Wisselen naar de {channel.Name} versie is mislukt.");
         }
     }
 
@@ -100,7 +124,7 @@ public partial class MainForm : Form
             Task.Run(() =>
             {
                 return this.SwitchTo(this._productionChannel);
-            });
+            }).ContinueWith(this.ShowFailure, TaskContinuationOptions.OnlyOnFaulted);
         }
         else
         {
@@ -123,7 +147,7 @@ public partial class MainForm : Form
                     { 
                         return this.SwitchTo(this._betaChannel);
                     }
-                );
+                ).ContinueWith(this.ShowFailure, TaskContinuationOptions.OnlyOnFaulted);
         }
     }
 }
