@@ -36,17 +36,16 @@ namespace Installer.Client.ApiClient
         public static async Task<RestResponse> ExecuteAsync(RestRequest request, Connection conn)
         {
             using var client = GetClient(conn);
-            var task = await client.ExecuteAsync(request);
-            return task;
+            return await client.ExecuteAsync(request);
         }
 
         public static void DownloadFile(string path, RestRequest request, Connection conn)
         {
             using var client = GetClient(conn);
-            using var task = client.DownloadStreamAsync(request).GetAwaiter().GetResult();
-            if (task == null) return;
+            using var stream = client.DownloadStreamAsync(request).GetAwaiter().GetResult();
+            if (stream == null) return;
             using var writer = System.IO.File.Create(path);
-            task.CopyTo(writer);
+            stream.CopyTo(writer);
             writer.Flush();
             writer.Close();
         }
@@ -54,11 +53,11 @@ namespace Installer.Client.ApiClient
         public static async Task DownloadFileAsync(string path, RestRequest request, Connection conn)
         {
             using var client = GetClient(conn);
-            using var task = await client.DownloadStreamAsync(request);
-            if (task != null)
+            using var stream = await client.DownloadStreamAsync(request);
+            if (stream != null)
             {
                 using var writer = System.IO.File.Create(path);
-                task.CopyTo(writer);
+                stream.CopyTo(writer);
                 writer.Flush();
                 writer.Close();
             }

@@ -1,8 +1,8 @@
 namespace Installer.Models;
 
-public class ProgressData(int v, int m, string t = "")
+public class ProgressData(int value, int maximum, string text = "")
 {
-    public int Value { get; set; } = v;
-    public int Maximum { get; set; } = m;
-    public string? Text { get; set; } = t;
+    public int Value { get; set; } = value;
+    public int Maximum { get; set; } = maximum;
+    public string? Text { get; set; } = text;
 }
