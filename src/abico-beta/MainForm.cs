@@ -40,8 +40,8 @@ public partial class MainForm : Form
     {
         Installer.Client.Core.Core.Initialize(Environment.GetEnvironmentVariable("OBLERO_API_URL") ?? "https://updater.example/api", "");
         this._product = await Api.GetProduct(_abicoGuid);
-        this._productionChannel = await Api.GetChannel(new Guid(_productionGuid.ToString()));
-        this._betaChannel = await Api.GetChannel(new Guid(_betaGuid.ToString()));
+        this._productionChannel = await Api.GetChannel(_productionGuid);
+        this._betaChannel = await Api.GetChannel(_betaGuid);
         this._installation = Installer.Client.Core.Api.Config.GetInstallations()
             ?.FirstOrDefault(x => x.ProductId == _abicoGuid);
 
