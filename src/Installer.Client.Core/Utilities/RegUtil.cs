@@ -13,8 +13,8 @@ namespace Installer.Client.Core.Utilities
         private static RegistryKey GetObleroRoot(bool write)
         {
             // Local machine, software and Oblero Systems or bail
-            using RegistryKey? d = Registry.LocalMachine.OpenSubKey("Software\\WOW6432Node", writable: true);
-            return d!.OpenSubKey("Oblero Systems", write) ?? d!.CreateSubKey("Oblero Systems", write);
+            using RegistryKey? software = Registry.LocalMachine.OpenSubKey("Software\\WOW6432Node", writable: true);
+            return software!.OpenSubKey("Oblero Systems", write) ?? software!.CreateSubKey("Oblero Systems", write);
         }
 
         #endregion
@@ -33,9 +33,9 @@ namespace Installer.Client.Core.Utilities
 
         internal static string? ReadString(string key)
         {
-            if (GetObleroRoot(write: false)!.GetValue(key) is string d)
+            if (GetObleroRoot(write: false)!.GetValue(key) is string value)
             {
-                return d;
+                return value;
             }
             
             return null;
@@ -43,9 +43,9 @@ namespace Installer.Client.Core.Utilities
 
         internal static int? ReadInt(string key)
         {
-            if (GetObleroRoot(write: false)!.GetValue(key) is int d)
+            if (GetObleroRoot(write: false)!.GetValue(key) is int value)
             {
-                return d;
+                return value;
             }
 
             return null!;
@@ -66,37 +66,37 @@ namespace Installer.Client.Core.Utilities
         internal static Guid? DefaultInstGuid(Guid productId)
         {
             // No reg found
-            RegistryKey? d = GetObleroRoot(write: false)!.OpenSubKey(productId.ToString());
-            if (d is null)
+            RegistryKey? product = GetObleroRoot(write: false)!.OpenSubKey(productId.ToString());
+            if (product is null)
             {
                 return null!;
             }
 
             // Extract guid or bail
-            if (d.GetValue("guid") is not string e || !Guid.TryParse(e, out Guid f))
+            if (product.GetValue("guid") is not string guid || !Guid.TryParse(guid, out Guid instId))
             {
                 return null;
             }
 
-            return f;
+            return instId;
         }
 
         internal static string? DefaultInstPath(Guid productId)
         {
             // No reg found
-            RegistryKey? d = GetObleroRoot(write: false).OpenSubKey(productId.ToString());
-            if (d is null)
+            RegistryKey? product = GetObleroRoot(write: false).OpenSubKey(productId.ToString());
+            if (product is null)
             {
                 return null;
             }
 
             // Extract path or bail
-            if (d.GetValue("path") is not string e)
+            if (product.GetValue("path") is not string path)
             {
                 return null;
             }
 
-            return e;
+            return path;
         }
 
         #endregion
@@ -110,9 +110,9 @@ namespace Installer.Client.Core.Utilities
             ext.ProgId = progId;
 
             // Registry paths
-            RegistryKey box = Registry.LocalMachine.OpenSubKey(@"Software\Classes", writable: true)!;
-            RegistryKey type = box.CreateSubKey(@$".{ext.Original.Extension}")!;
-            RegistryKey unit = box.CreateSubKey(progId)!;
+            RegistryKey classes = Registry.LocalMachine.OpenSubKey(@"Software\Classes", writable: true)!;
+            RegistryKey type = classes.CreateSubKey(@$".{ext.Original.Extension}")!;
+            RegistryKey progIdKey = classes.CreateSubKey(progId)!;
 
             // Default to this extension?
             if (isDefault && ext.Original.DefaultOpen)
@@ -124,7 +124,7 @@ namespace Installer.Client.Core.Utilities
             type.CreateSubKey(@$"OpenWithProgids\{progId}");
 
             // Fetch icon 
-            RegistryKey icon = unit.CreateSubKey(@"DefaultIcon")!;
+            RegistryKey icon = progIdKey.CreateSubKey(@"DefaultIcon")!;
             icon.SetValue("", ext.IconPath);
 
             // .ext\ShellNew
@@ -135,11 +135,11 @@ namespace Installer.Client.Core.Utilities
             }
 
             // Write properties
-            unit.SetValue("", ext.Original.Name);
-            unit.SetValue("FriendlyAppName", ext.Description);
+            progIdKey.SetValue("", ext.Original.Name);
+            progIdKey.SetValue("FriendlyAppName", ext.Description);
 
             // Context menu actions
-            RegistryKey verb = unit
+            RegistryKey verb = progIdKey
                 .CreateSubKey(@$"Shell\{ext.Original.Verb}");
             verb.SetValue("", ext.MenuText);
             verb.CreateSubKey(@"Command").SetValue("", ext.Command);
@@ -151,18 +151,18 @@ namespace Installer.Client.Core.Utilities
             {
                 // Get reg
                 string progId = ext.ProgId;
-                RegistryKey reg = Registry.LocalMachine.OpenSubKey(@"Software\Classes", writable: true)!;
+                RegistryKey classes = Registry.LocalMachine.OpenSubKey(@"Software\Classes", writable: true)!;
 
                 // Check for values and delete
-                if (reg.OpenSubKey(progId) != null)
+                if (classes.OpenSubKey(progId) != null)
                 {
-                    reg.DeleteSubKeyTree(progId);
+                    classes.DeleteSubKeyTree(progId);
                 }
 
                 // Delete this installation's association with the extension if complete (no more files with the ext)
                 if (complete)
                 {
-                    RegistryKey? type = reg.OpenSubKey($".{ext.Original.Extension}", writable: true);
+                    RegistryKey? type = classes.OpenSubKey($".{ext.Original.Extension}", writable: true);
                     type?.DeleteSubKeyTree($@"OpenWithProgids\{progId}", throwOnMissingSubKey: false);
                     if (type?.GetValue("") as string == progId) type!.DeleteValue("");
                 }
