@@ -38,11 +38,11 @@ namespace Installer.Client.Core
         /// <summary>
         /// Constructor for meta data with product, version and channel
         /// </summary>
-        public MetaData(Models.Responses.ProductResponse p, Models.Responses.ProductVersionResponse pv, Models.Responses.ChannelResponse c)
+        public MetaData(Models.Responses.ProductResponse product, Models.Responses.ProductVersionResponse version, Models.Responses.ChannelResponse channel)
         {
-            Product = p;
-            Version = pv;
-            Channel = c;
+            Product = product;
+            Version = version;
+            Channel = channel;
         }
     }
 

@@ -38,8 +38,7 @@ namespace Installer.Client.Core.Api
                 return false;
             }
             oldInst.ChannelId = channel;
-            var res1 = IntConfig.SetInstallation(oldInst);
-            return res1 && IntConfig.Save(true);
+            return IntConfig.SetInstallation(oldInst) && IntConfig.Save(true);
         }
 
         public static bool MakeDefault(Installation inst)

@@ -15,12 +15,9 @@ namespace Installer.Client.Core.Api
 
                 Connection conn = WebApi.GetConnection();
 
-                var chk1 = await ApiProduct.GetProduct(inst.ProductId, conn);
-                var prod = chk1.Value;
-                var chk2 = await ApiChannel.GetChannel(inst.ChannelId, conn);
-                var chan = chk2.Value;
-                var chk3 = await ApiVersion.GetVersion(inst.VersionId, conn);
-                var vers = chk3.Value;
+                var prod = (await ApiProduct.GetProduct(inst.ProductId, conn)).Value;
+                var chan = (await ApiChannel.GetChannel(inst.ChannelId, conn)).Value;
+                var vers = (await ApiVersion.GetVersion(inst.VersionId, conn)).Value;
                 if (prod is null || chan is null || vers is null)
                 {
                     IntConfig.Unlock();

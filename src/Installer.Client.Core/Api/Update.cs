@@ -52,21 +52,17 @@ namespace Installer.Client.Core.Api
                     return false;
                 }
 
-                var res0 = await IntUpdate.CheckPreUpdate(inst, newVId);
-                if (res0.Code != CheckResultCode.ItsAllFine)
+                var preCheck = await IntUpdate.CheckPreUpdate(inst, newVId);
+                if (preCheck.Code != CheckResultCode.ItsAllFine)
                 {
                     IntConfig.Unlock();
                     return false;
                 }
 
-                var chk1 = await ApiProduct.GetProduct(inst.ProductId, conn);
-                var prod = chk1.Value;
-                var chk2 = await ApiChannel.GetChannel(inst.ChannelId, conn);
-                var chan = chk2.Value;
-                var chk3 = await ApiVersion.GetVersion(inst.VersionId, conn);
-                var oldVers = chk3.Value;
-                var chk4 = await ApiVersion.GetVersion(newVId, conn);
-                var vers = chk4.Value;
+                var prod = (await ApiProduct.GetProduct(inst.ProductId, conn)).Value;
+                var chan = (await ApiChannel.GetChannel(inst.ChannelId, conn)).Value;
+                var oldVers = (await ApiVersion.GetVersion(inst.VersionId, conn)).Value;
+                var vers = (await ApiVersion.GetVersion(newVId, conn)).Value;
                 if (prod is null || chan is null || oldVers is null || vers is null)
                 {
                     IntConfig.Unlock();

@@ -30,11 +30,10 @@ internal static class Download
         {
             if (await DownloadVersionArchive(inst.VersionId, root, progress)) return true;
 
-            var f = await ApiVersion.GetAllFiles(inst.VersionId, WebApi.GetConnection());
-            files = f.Value;
+            files = (await ApiVersion.GetAllFiles(inst.VersionId, WebApi.GetConnection())).Value;
         }
 
-        var totalSize = (int)(files.Sum(x => x.Size) / 1000000);
+        var totalSize = SizeInMB(files.Sum(x => x.Size));
         var currentSize = 0L;
         var progressText = Localization.GetString("downloading_files");
         var result = true;
@@ -394,7 +393,7 @@ internal static class Download
     {
         var conn = WebApi.GetConnection();
 
-        var (result, actHash) = await Policy
+        var (result, _) = await Policy
             .HandleResult<(bool, string?)>(x => !x.Item1)
             .RetryAsync(5, (x, count) => {
                 if (File.Exists(path)) File.Delete(path);

@@ -10,7 +10,7 @@ namespace Installer.Client.Core.Internal;
 
 internal static class IntInstall
 {
-    public static CheckResult PreCheck(ProductResponse prod, Guid versid, Guid chanId)
+    public static CheckResult PreCheck(ProductResponse prod, Guid versId, Guid chanId)
     {
         var result = new CheckResult
         {
@@ -27,7 +27,7 @@ internal static class IntInstall
             if (inst.ProductId == prod.ProductId && inst.ChannelId == chanId)
             {
                 result.InstallationId = inst.InstallationId;
-                result.Code = inst.VersionId == versid
+                result.Code = inst.VersionId == versId
                     ? CheckResultCode.CombinationInstalled
                     : CheckResultCode.ExecuteAsUpdate;
             }

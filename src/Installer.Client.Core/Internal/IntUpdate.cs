@@ -76,10 +76,8 @@ namespace Installer.Client.Core.Internal
                 {
                     result.InstallationId = otherInst.InstallationId;
 
-                    var chk1 = await ApiChannel.GetChannel(otherInst.ChannelId, conn);
-                    ChannelResponse currChan = chk1.Value;
-                    var chk2 = await ApiChannel.GetChannel(inst.ChannelId, conn);
-                    ChannelResponse newChan = chk2.Value;
+                    ChannelResponse currChan = (await ApiChannel.GetChannel(otherInst.ChannelId, conn)).Value;
+                    ChannelResponse newChan = (await ApiChannel.GetChannel(inst.ChannelId, conn)).Value;
                     if (currChan is null || newChan is null)
                     {
                         result.Code = CheckResultCode.Failed;
@@ -102,15 +100,13 @@ namespace Installer.Client.Core.Internal
         internal static async Task<bool> ExecuteUpdate(Installation inst, ProductVersionResponse oldV,
             ProductVersionResponse newV, IProgress<ProgressData> progress)
         {
-            bool succes = false;
+            bool success = false;
             List<FileResponse> installList = new();
             FileSystem.InitializeDirectories();
             Connection conn = WebApi.GetConnection();
 
-            var chk1 = await ApiProduct.GetProduct(inst.ProductId, conn);
-            ProductResponse prod = chk1.Value;
-            var chk2 = await ApiChannel.GetChannel(inst.ChannelId, conn);
-            ChannelResponse chan = chk2.Value;
+            ProductResponse prod = (await ApiProduct.GetProduct(inst.ProductId, conn)).Value;
+            ChannelResponse chan = (await ApiChannel.GetChannel(inst.ChannelId, conn)).Value;
             if (prod is null || chan is null) return false;
             MetaData newMeta = new(prod, newV, chan);
 
@@ -119,8 +115,8 @@ namespace Installer.Client.Core.Internal
             await ApiVersion.LogUpdate(oldV.ProductVersionId, newV.ProductVersionId, inst.ChannelId, Machine.GetMachineId(), conn);
 
             progress.Report(new ProgressData(0, 0, Localization.GetString("preparing_download")));
-            var resFil = await ApiVersion.GetAllFiles(newV.ProductVersionId, conn);
-            if (resFil.Code != ResultType.Success)
+            var fileRes = await ApiVersion.GetAllFiles(newV.ProductVersionId, conn);
+            if (fileRes.Code != ResultType.Success)
             {
                 Logging.EndAction();
                 return false;
@@ -131,26 +127,26 @@ namespace Installer.Client.Core.Internal
                 installList.AddRange(res.Value.Where(x => x.State == FileState.Remove));
             }
 
-            succes = Download.MoveInstallation(inst, newMeta, progress);
+            success = Download.MoveInstallation(inst, newMeta, progress);
 
             Windows.UpdateLocals(inst, newMeta);
             RegUtil.UpdateRegistration(Windows.BuildWinReg(inst, newMeta, 0));
 
-            if (succes)
+            if (success)
             {
-                installList.AddRange(resFil.Value);
-                installList = (await Download.ProcessExisting(inst, newMeta, installList, progress)).Item2;
+                installList.AddRange(fileRes.Value);
+                installList = (await Download.ProcessExisting(inst, newMeta, installList, progress)).files;
             }
 
-            if (succes)
-                succes = await Download.DownloadFiles(inst, progress, installList);
+            if (success)
+                success = await Download.DownloadFiles(inst, progress, installList);
 
-            if (succes)
-                succes = await Download.InstallFiles(inst, newMeta, installList, progress);
+            if (success)
+                success = await Download.InstallFiles(inst, newMeta, installList, progress);
 
             Logging.EndAction();
 
-            return succes;
+            return success;
         }
     }
 }

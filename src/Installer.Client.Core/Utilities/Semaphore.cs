@@ -115,7 +115,7 @@ namespace Installer.Client.Core.Utilities
 
             // Strip filename and insert sempahore sign (~filename.ext)
             string name = File.GetName(file);
-            string insert = $"~{name}";
+            string insert = $"{Prefix}{name}";
 
             // Re-Join named
             return Path.Combine(directory, insert);

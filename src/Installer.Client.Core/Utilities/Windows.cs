@@ -109,8 +109,8 @@ internal static partial class Windows
 
     internal static void CreateShortcut(LocalShortcut shrt)
     {
-        var settingPath = BuildShortcutPath(shrt);
-        if (settingPath is null) return;
+        var linkPath = BuildShortcutPath(shrt);
+        if (linkPath is null) return;
 
         IShellLink link = (IShellLink) new ShellLink();
 
@@ -119,7 +119,7 @@ internal static partial class Windows
 
         Directory.Create(shrt.Path);
 
-        ((System.Runtime.InteropServices.ComTypes.IPersistFile) link).Save(settingPath, false);
+        ((System.Runtime.InteropServices.ComTypes.IPersistFile) link).Save(linkPath, false);
     }
 
     internal static void RemoveShortcut(LocalShortcut shrt)
